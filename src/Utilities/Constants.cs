@@ -1,4 +1,4 @@
-using Lenovo.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
 using System;
 using System.Windows;
@@ -21,7 +21,7 @@ namespace GarneVel.CleanYourDevice.Utilities
         public const string oldMutexName2 = "Lenovo Quick Clean";
         public const string RegistryKey = @"SYSTEM\CurrentControlSet\Services\IBMPMSVC\Parameters2\Type10\Notification";
         public const string RegistryKey_Type13 = "Type13";
-        public const string RegistryKeyPath_QuickClean = @"SOFTWARE\Lenovo\QuickClean";
+        public const string RegistryKeyPath_QuickClean = @"SOFTWARE\Evritra\QuickClean";
         public const string RegistryKey_StartTime = "StartTime";
         public const string RegistryKey_TotalTime = "TotalTime";
         public const string RegistryKey_StopTime = "StopTime";

@@ -1,4 +1,4 @@
-using Lenovo.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.LogUtil;
 using GarneVel.CleanYourDevice.Utilities.Registry;
 using Microsoft.Win32;
 using System;

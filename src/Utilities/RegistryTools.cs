@@ -1,4 +1,4 @@
-using Lenovo.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Lenovo.VantageService.Utilities.SerializeUtil;
+using Evritra.VantageService.Utilities.SerializeUtil;
 using Newtonsoft.Json;
 
 
