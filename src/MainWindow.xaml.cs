@@ -81,6 +81,9 @@ namespace GarneVel.CleanYourDevice
             AppWindow = this;
             _mainViewModel = new MainViewModel(txt_narrtaor);
             DataContext = _mainViewModel;
+            Title = MainViewModel.CleanYourDevice;
+            Loaded += (sender, e) => _mainViewModel.LoadedWindowCommand.Execute(null);
+            Closing += (sender, e) => _mainViewModel.ClosingCommand.Execute(e);
             SourceInitialized += MainWindow_SourceInitialized;
         }
 

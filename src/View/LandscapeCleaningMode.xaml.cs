@@ -32,6 +32,7 @@ namespace GarneVel.CleanYourDevice.View
         {
             UpdateSize();
             _uiSettings.TextScaleFactorChanged += OnTextSizeChanged;
+            AdjustAllFontSizes();
         }
 
         void OnTextSizeChanged(UISettings uiSettings, object args)
