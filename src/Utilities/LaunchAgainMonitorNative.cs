@@ -1,5 +1,4 @@
 using GarneVel.CleanYourDevice.Utilities.Registry;
-using System.Threading;
 
 namespace GarneVel.CleanYourDevice.Utilities
 {
@@ -12,15 +11,10 @@ namespace GarneVel.CleanYourDevice.Utilities
         private const long HKEY_PERFORMANCE_DATA = RegistryNative.HKEY_PERFORMANCE_DATA;
         private const long HKEY_CURRENT_CONFIG = RegistryNative.HKEY_CURRENT_CONFIG;
 
-        /// <summary>
-        /// Only a new "Again" value is reported: each launch writes a unique timestamped value,
-        /// while StartTime/StopTime writes to the same key must not count as a launch. The loop
-        /// also ends once StartMonitor has replaced this thread.
-        /// </summary>
+        // Only a new value counts: StartTime/StopTime writes to the same key are not a relaunch.
         private void Monitor()
         {
-            Thread self = Thread.CurrentThread;
-            RegistryNative.Watch(RegistryKey, KeyPath, Name, RKey, () => IsAlive && thread == self, true,
+            RegistryNative.Watch(RegistryKey, KeyPath, Name, RKey, () => IsAlive, true,
                 value => RegistryChanged?.Invoke(this, new RegistryChangeEventArgs(value)));
         }
     }

@@ -1,4 +1,3 @@
-using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Runtime.InteropServices;
 
@@ -10,22 +9,16 @@ namespace GarneVel.CleanYourDevice.Utilities.Settings
     /// </summary>
     public static class WindowsHelperAccessibilityKeys
     {
-        private const uint SPI_GETFILTERKEYS = 0x0032;
-        private const uint SPI_SETFILTERKEYS = 0x0033;
-        private const uint SPI_GETTOGGLEKEYS = 0x0034;
-        private const uint SPI_SETTOGGLEKEYS = 0x0035;
-        private const uint SPI_GETSTICKYKEYS = 0x003A;
-        private const uint SPI_SETSTICKYKEYS = 0x003B;
         private const uint SPI_GETHIGHCONTRAST = 0x0042;
+        // SKF_HOTKEYACTIVE, TKF_HOTKEYACTIVE and FKF_HOTKEYACTIVE share this bit.
+        private const uint HOTKEYACTIVE = 0x4;
 
-        private const uint SKF_STICKYKEYSON = 0x00000001;
-        private const uint SKF_HOTKEYACTIVE = 0x00000004;
-        private const uint TKF_TOGGLEKEYSON = 0x00000001;
-        private const uint TKF_HOTKEYACTIVE = 0x00000004;
-        private const uint FKF_FILTERKEYSON = 0x00000001;
-        private const uint FKF_HOTKEYACTIVE = 0x00000004;
-
-        private const int COLOR_WINDOW = 5;
+        /// <summary>
+        /// Get and set actions and size in uints of STICKYKEYS, TOGGLEKEYS and FILTERKEYS. Each
+        /// structure starts with cbSize and dwFlags.
+        /// </summary>
+        private static readonly (uint Get, uint Set, int Length)[] Features = { (0x003A, 0x003B, 2), (0x0034, 0x0035, 2), (0x0032, 0x0033, 6) };
+        private static readonly uint[][] saved = new uint[3][];
 
         public enum HighContrast
         {
@@ -33,41 +26,9 @@ namespace GarneVel.CleanYourDevice.Utilities.Settings
             Black,
             Contrast1,
             Contrast2,
-            /// <summary>
-            /// Any other dark theme.
-            /// </summary>
             Other
         }
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct STICKYKEYS
-        {
-            public uint cbSize;
-            public uint dwFlags;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct TOGGLEKEYS
-        {
-            public uint cbSize;
-            public uint dwFlags;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct FILTERKEYS
-        {
-            public uint cbSize;
-            public uint dwFlags;
-            public uint iWaitMSec;
-            public uint iDelayMSec;
-            public uint iRepeatMSec;
-            public uint iBounceMSec;
-        }
-
-        /// <summary>
-        /// lpszDefaultScheme is read as a pointer: the string belongs to the system and must not be
-        /// freed by the marshaller.
-        /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         private struct HIGHCONTRAST
         {
@@ -76,197 +37,57 @@ namespace GarneVel.CleanYourDevice.Utilities.Settings
             public IntPtr lpszDefaultScheme;
         }
 
-        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, ref STICKYKEYS pvParam, uint fWinIni);
+        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW")]
+        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, [In, Out] uint[] pvParam, uint fWinIni);
 
-        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, ref TOGGLEKEYS pvParam, uint fWinIni);
-
-        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", SetLastError = true)]
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, ref FILTERKEYS pvParam, uint fWinIni);
-
-        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW", SetLastError = true)]
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+        [DllImport("user32.dll", EntryPoint = "SystemParametersInfoW")]
         private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, ref HIGHCONTRAST pvParam, uint fWinIni);
 
-        [DllImport("user32.dll")]
-        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        private static extern uint GetSysColor(int nIndex);
-
-        private static readonly object Sync = new object();
-        private static STICKYKEYS savedStickyKeys;
-        private static TOGGLEKEYS savedToggleKeys;
-        private static FILTERKEYS savedFilterKeys;
-        private static bool stickyKeysChanged;
-        private static bool toggleKeysChanged;
-        private static bool filterKeysChanged;
-
         /// <summary>
-        /// False: saves the three structures and clears the shortcut flag of each feature that is
-        /// off. True: puts back the saved structures that were changed. Changes are not persisted
-        /// (fWinIni 0), so a new logon restores the user's settings even if the program ends early.
+        /// False saves the three structures and clears their shortcut flags; true puts the saved
+        /// ones back. The changes are not persisted, so a new logon has the user's settings.
         /// </summary>
         public static void AllowAccessibilityShortcutKeys(bool allow)
         {
-            lock (Sync)
+            for (int i = 0; i < Features.Length; i++)
             {
-                try
+                if (allow)
                 {
-                    if (allow)
+                    if (saved[i] != null)
                     {
-                        Restore();
+                        SystemParametersInfo(Features[i].Set, saved[i][0], saved[i], 0);
+                        saved[i] = null;
                     }
-                    else
-                    {
-                        Disable();
-                    }
+                    continue;
                 }
-                catch (Exception ex)
+                uint[] value = new uint[Features[i].Length];
+                value[0] = (uint)(value.Length * sizeof(uint));
+                if (SystemParametersInfo(Features[i].Get, value[0], value, 0))
                 {
-                    App.Log($"Exception at AllowAccessibilityShortcutKeys({allow}) - {ex.Message}", Logger.Level.Error);
+                    saved[i] = (uint[])value.Clone();
+                    value[1] &= ~HOTKEYACTIVE;
+                    SystemParametersInfo(Features[i].Set, value[0], value, 0);
                 }
             }
         }
 
-        /// <summary>
-        /// The high contrast theme in use, from its scheme name. A name that is not recognised is
-        /// judged by the window background colour: light gives White, dark gives Other.
-        /// </summary>
         public static HighContrast GetHighContrastTheme()
         {
-            string scheme = string.Empty;
-            try
-            {
-                HIGHCONTRAST highContrast = new HIGHCONTRAST { cbSize = (uint)Marshal.SizeOf(typeof(HIGHCONTRAST)) };
-                if (SystemParametersInfo(SPI_GETHIGHCONTRAST, highContrast.cbSize, ref highContrast, 0) && highContrast.lpszDefaultScheme != IntPtr.Zero)
-                {
-                    scheme = Marshal.PtrToStringUni(highContrast.lpszDefaultScheme) ?? string.Empty;
-                }
-            }
-            catch (Exception ex)
-            {
-                App.Log("Exception at GetHighContrastTheme - " + ex.Message, Logger.Level.Error);
-            }
-
-            if (scheme.IndexOf("White", StringComparison.OrdinalIgnoreCase) >= 0 || scheme.IndexOf("Desert", StringComparison.OrdinalIgnoreCase) >= 0)
+            HIGHCONTRAST highContrast = new HIGHCONTRAST { cbSize = (uint)Marshal.SizeOf<HIGHCONTRAST>() };
+            SystemParametersInfo(SPI_GETHIGHCONTRAST, highContrast.cbSize, ref highContrast, 0);
+            string scheme = Marshal.PtrToStringUni(highContrast.lpszDefaultScheme) ?? string.Empty;
+            // Desert is the light theme of Windows 11.
+            if (scheme.Contains("White", StringComparison.OrdinalIgnoreCase) || scheme.Contains("Desert", StringComparison.OrdinalIgnoreCase))
             {
                 return HighContrast.White;
             }
-            if (scheme.IndexOf("Black", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (scheme.Contains("Black", StringComparison.OrdinalIgnoreCase))
             {
                 return HighContrast.Black;
             }
-            if (scheme.IndexOf("#1", StringComparison.Ordinal) >= 0)
-            {
-                return HighContrast.Contrast1;
-            }
-            if (scheme.IndexOf("#2", StringComparison.Ordinal) >= 0)
-            {
-                return HighContrast.Contrast2;
-            }
-
-            // COLORREF is 0x00BBGGRR.
-            uint color = GetSysColor(COLOR_WINDOW);
-            double luminance = 0.299 * (color & 0xFF) + 0.587 * ((color >> 8) & 0xFF) + 0.114 * ((color >> 16) & 0xFF);
-            App.Log($"High contrast scheme '{scheme}', window luminance {luminance:F0}", Logger.Level.Debug);
-            return luminance > 127 ? HighContrast.White : HighContrast.Other;
-        }
-
-        private static void Disable()
-        {
-            // Already saved and not yet restored: saving again would store the cleared flags.
-            if (stickyKeysChanged || toggleKeysChanged || filterKeysChanged)
-            {
-                return;
-            }
-
-            STICKYKEYS stickyKeys = new STICKYKEYS { cbSize = (uint)Marshal.SizeOf(typeof(STICKYKEYS)) };
-            if (SystemParametersInfo(SPI_GETSTICKYKEYS, stickyKeys.cbSize, ref stickyKeys, 0))
-            {
-                savedStickyKeys = stickyKeys;
-                if ((stickyKeys.dwFlags & SKF_STICKYKEYSON) == 0 && (stickyKeys.dwFlags & SKF_HOTKEYACTIVE) != 0)
-                {
-                    stickyKeys.dwFlags &= ~SKF_HOTKEYACTIVE;
-                    stickyKeysChanged = Set("STICKYKEYS", SystemParametersInfo(SPI_SETSTICKYKEYS, stickyKeys.cbSize, ref stickyKeys, 0));
-                }
-            }
-            else
-            {
-                LogFailure("SPI_GETSTICKYKEYS");
-            }
-
-            TOGGLEKEYS toggleKeys = new TOGGLEKEYS { cbSize = (uint)Marshal.SizeOf(typeof(TOGGLEKEYS)) };
-            if (SystemParametersInfo(SPI_GETTOGGLEKEYS, toggleKeys.cbSize, ref toggleKeys, 0))
-            {
-                savedToggleKeys = toggleKeys;
-                if ((toggleKeys.dwFlags & TKF_TOGGLEKEYSON) == 0 && (toggleKeys.dwFlags & TKF_HOTKEYACTIVE) != 0)
-                {
-                    toggleKeys.dwFlags &= ~TKF_HOTKEYACTIVE;
-                    toggleKeysChanged = Set("TOGGLEKEYS", SystemParametersInfo(SPI_SETTOGGLEKEYS, toggleKeys.cbSize, ref toggleKeys, 0));
-                }
-            }
-            else
-            {
-                LogFailure("SPI_GETTOGGLEKEYS");
-            }
-
-            FILTERKEYS filterKeys = new FILTERKEYS { cbSize = (uint)Marshal.SizeOf(typeof(FILTERKEYS)) };
-            if (SystemParametersInfo(SPI_GETFILTERKEYS, filterKeys.cbSize, ref filterKeys, 0))
-            {
-                savedFilterKeys = filterKeys;
-                if ((filterKeys.dwFlags & FKF_FILTERKEYSON) == 0 && (filterKeys.dwFlags & FKF_HOTKEYACTIVE) != 0)
-                {
-                    filterKeys.dwFlags &= ~FKF_HOTKEYACTIVE;
-                    filterKeysChanged = Set("FILTERKEYS", SystemParametersInfo(SPI_SETFILTERKEYS, filterKeys.cbSize, ref filterKeys, 0));
-                }
-            }
-            else
-            {
-                LogFailure("SPI_GETFILTERKEYS");
-            }
-        }
-
-        private static void Restore()
-        {
-            if (stickyKeysChanged)
-            {
-                STICKYKEYS stickyKeys = savedStickyKeys;
-                stickyKeysChanged = !Set("STICKYKEYS", SystemParametersInfo(SPI_SETSTICKYKEYS, stickyKeys.cbSize, ref stickyKeys, 0));
-            }
-            if (toggleKeysChanged)
-            {
-                TOGGLEKEYS toggleKeys = savedToggleKeys;
-                toggleKeysChanged = !Set("TOGGLEKEYS", SystemParametersInfo(SPI_SETTOGGLEKEYS, toggleKeys.cbSize, ref toggleKeys, 0));
-            }
-            if (filterKeysChanged)
-            {
-                FILTERKEYS filterKeys = savedFilterKeys;
-                filterKeysChanged = !Set("FILTERKEYS", SystemParametersInfo(SPI_SETFILTERKEYS, filterKeys.cbSize, ref filterKeys, 0));
-            }
-        }
-
-        /// <summary>
-        /// Logs the outcome of a SystemParametersInfo set call and returns it.
-        /// </summary>
-        private static bool Set(string name, bool succeeded)
-        {
-            if (succeeded)
-            {
-                App.Log($"{name} written", Logger.Level.Debug);
-            }
-            else
-            {
-                LogFailure($"setting {name}");
-            }
-            return succeeded;
-        }
-
-        private static void LogFailure(string what)
-        {
-            App.Log($"SystemParametersInfo {what} failed, error {Marshal.GetLastWin32Error()}", Logger.Level.Error);
+            return scheme.Contains("#1") ? HighContrast.Contrast1 : scheme.Contains("#2") ? HighContrast.Contrast2 : HighContrast.Other;
         }
     }
 }
