@@ -11,22 +11,28 @@ namespace GarneVel.CleanYourDevice.Tests
     public class LocalizationTests
     {
         [Fact]
-        public void EnglishFileHoldsEveryIdThatMultiLanguageReads()
+        public void EveryLanguageFileHoldsEveryIdThatMultiLanguageReads()
         {
             Assembly program = typeof(LanguageParser).Assembly;
-            Dictionary<string, string> strings;
-            using (Stream stream = program.GetManifestResourceStream("GarneVel.CleanYourDevice.Resources.QuickClean-en.xml"))
-            {
-                Assert.NotNull(stream);
-                strings = LanguageParser.ParseLanguageXML(stream);
-            }
+            const string prefix = "GarneVel.CleanYourDevice.Resources.QuickClean-";
+            var files = program.GetManifestResourceNames().Where(n => n.StartsWith(prefix) && n.EndsWith(".xml")).ToList();
+            // App.PrepareLocalizationResources asks for these names; ar and he turn on right-to-left.
+            Assert.Subset(files.ToHashSet(), new[] { "en", "ar", "he" }.Select(l => prefix + l + ".xml").ToHashSet());
 
             // MultiLanguage.init reads each Id into the property of the same name.
             var ids = program.GetType("GarneVel.CleanYourDevice.Utilities.MultiLanguage")
                 .GetProperties(BindingFlags.Public | BindingFlags.Static)
                 .Select(p => p.Name).ToList();
             Assert.NotEmpty(ids);
-            Assert.All(ids, id => Assert.False(string.IsNullOrWhiteSpace(strings.GetValueOrDefault(id)), id));
+            foreach (string file in files)
+            {
+                Dictionary<string, string> strings;
+                using (Stream stream = program.GetManifestResourceStream(file))
+                {
+                    strings = LanguageParser.ParseLanguageXML(stream);
+                }
+                Assert.All(ids, id => Assert.False(string.IsNullOrWhiteSpace(strings.GetValueOrDefault(id)), file + ": " + id));
+            }
         }
 
         [Fact]
