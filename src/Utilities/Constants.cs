@@ -95,9 +95,9 @@ namespace GarneVel.CleanYourDevice.Utilities
                 this.DataType = DataType;
             }
             /// <summary>
-            /// RegistryValueKind.None lets SetValue store the value without naming a registry type.
+            /// RegistryValueKind.Unknown lets SetValue pick the registry type from the value.
             /// </summary>
-            public RegistryKeyVlaue(string ValueName, object Value) : this(ValueName, Value, RegistryValueKind.None) { }
+            public RegistryKeyVlaue(string ValueName, object Value) : this(ValueName, Value, RegistryValueKind.Unknown) { }
         }
 
         /// <summary>

@@ -64,9 +64,7 @@ namespace GarneVel.CleanYourDevice.Utilities
             }
             catch
             {
-                // Clearing key here skips the Close in finally for a key opened before the
-                // failure.
-                key = null;
+                // The slots read before the failure stay; the key is closed in finally.
             }
             finally
             {
