@@ -76,6 +76,10 @@ namespace GarneVel.CleanYourDevice
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         public static extern bool WTSQuerySessionInformationW(IntPtr hServer, uint SessionId, WTS_INFO_CLASS WTSInfoClass, ref IntPtr ppBuffer, ref uint pBytesReturned);
 
+        [DllImport("Wtsapi32.dll")]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
+        public static extern void WTSFreeMemory(IntPtr pMemory);
+
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)] 
         public static extern uint WTSGetActiveConsoleSessionId();
@@ -134,8 +138,14 @@ namespace GarneVel.CleanYourDevice
                 #endregion
             }));
             #region Create a single run mutex and show the main win
-            // Created with initial ownership; later launches detect it through IsNewAppExists.
-            newInstanceMutex = new Mutex(true, "GarneVel.CleanYourDevice");
+            // Created with initial ownership; later launches detect it through IsNewAppExists, and
+            // a launch that lost the race to create it closes here.
+            newInstanceMutex = new Mutex(true, "GarneVel.CleanYourDevice", out bool createdNew);
+            if (!createdNew)
+            {
+                Closed();
+                return;
+            }
 
             //Judge whether the current user's status is locked.
             WTSINFOEXW wtsinfoex;
@@ -147,10 +157,14 @@ namespace GarneVel.CleanYourDevice
             IntPtr ppBugffer = IntPtr.Zero;
             SessionId = WTSGetActiveConsoleSessionId();
             var show = WTSQuerySessionInformationW(System.IntPtr.Zero, (uint)SessionId, WTS_INFO_CLASS.WTSSessionInfoEx, ref ppBugffer, ref retLenHgt);
-            wtsinfoex = (WTSINFOEXW)Marshal.PtrToStructure(ppBugffer, typeof(WTSINFOEXW));
-            if (wtsinfoex.Level == 1)
+            if (show)
             {
-                sessionFlags = wtsinfoex.Data.WTSInfoExLevel1.SessionFlags;
+                wtsinfoex = (WTSINFOEXW)Marshal.PtrToStructure(ppBugffer, typeof(WTSINFOEXW));
+                WTSFreeMemory(ppBugffer);
+                if (wtsinfoex.Level == 1)
+                {
+                    sessionFlags = wtsinfoex.Data.WTSInfoExLevel1.SessionFlags;
+                }
             }
             if (sessionFlags != 0)
             {
@@ -173,13 +187,15 @@ namespace GarneVel.CleanYourDevice
                 catch (UriFormatException ex)
                 {
                     Log("Unable to locate Resource Dictionary file" + ex.Message);
+                    Closed();
                 }
                 catch (Exception ex)
                 {
                     Log("Unable to locate Resource Dictionary file" + ex.Message);
                     // Any other startup failure ends the cleaning flow so blocked input is not
-                    // left behind.
+                    // left behind, then closes so the mutex does not block later launches.
                     CleaningProcess.CleanComplete();
+                    Closed();
                 }
             }
             else
