@@ -153,8 +153,7 @@ namespace GarneVel.CleanYourDevice
                 {
                     POWERBROADCAST_SETTING posParams = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
 
-                    var dataPointer = (IntPtr)((long)lParam + Marshal.SizeOf(posParams));
-                    var value = (long)Marshal.PtrToStructure(dataPointer, typeof(Int64));
+                    var value = Marshal.ReadInt32(lParam, (int)Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "Data"));
 
                     if (posParams.PowerSetting == GUID_LIDSWITCH_STATE_CHANGE)
                     {
