@@ -21,13 +21,14 @@ namespace GarneVel.CleanYourDevice.View
             InitializeComponent();
             _uiSettings = new UISettings();
             Loaded += InputUnlockedDialog_Loaded;
+            Unloaded += (sender, e) => _uiSettings.TextScaleFactorChanged -= OnTextSizeChanged;
         }
 
         private void InputUnlockedDialog_Loaded(object sender, RoutedEventArgs e)
         {
             UpdateSize();
             // Subscribed after the first update, so the initial sizes are set even if no change
-            // event ever fires; a second Loaded adds a second handler.
+            // event ever fires; Unloaded detaches the handler.
             _uiSettings.TextScaleFactorChanged += OnTextSizeChanged;
         }
 

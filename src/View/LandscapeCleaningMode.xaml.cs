@@ -22,11 +22,11 @@ namespace GarneVel.CleanYourDevice.View
             InitializeComponent();
             _uiSettings = new UISettings();
             Loaded += LandscapeCleaningMode_Loaded;
+            Unloaded += (sender, e) => _uiSettings.TextScaleFactorChanged -= OnTextSizeChanged;
         }
 
         /// <summary>
-        /// Sizing runs first on Loaded, then the handler is attached; each reload would attach one
-        /// more handler.
+        /// Sizing runs first on Loaded, then the handler is attached; Unloaded detaches it.
         /// </summary>
         private void LandscapeCleaningMode_Loaded(object sender, RoutedEventArgs e)
         {

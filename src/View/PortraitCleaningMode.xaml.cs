@@ -23,6 +23,7 @@ namespace GarneVel.CleanYourDevice.View
             InitializeComponent();
             _uiSettings = new UISettings();
             Loaded += PortraitCleaningMode_Load;
+            Unloaded += (sender, e) => _uiSettings.TextScaleFactorChanged -= OnTextSizeChanged;
         }
 
         /// <summary>
@@ -36,7 +37,7 @@ namespace GarneVel.CleanYourDevice.View
         private void PortraitCleaningMode_Load(object sender, RoutedEventArgs e)
         {
             // Initial sizing must happen before subscription so the bindings have scaled values on
-            // first display; repeated Loaded events add repeated handlers.
+            // first display; Unloaded detaches the handler.
             UpdateSize();
             _uiSettings.TextScaleFactorChanged += OnTextSizeChanged;
         }

@@ -19,6 +19,7 @@ namespace GarneVel.CleanYourDevice.View
             InitializeComponent();
             _uiSettings = new UISettings();
             Loaded += RateLimitingDialog_Loaded;
+            Unloaded += (sender, e) => _uiSettings.TextScaleFactorChanged -= OnTextSizeChanged;
 
             // 小于目标宽度则等比缩放
             double screenWidth = SystemParameters.PrimaryScreenWidth;
@@ -36,8 +37,7 @@ namespace GarneVel.CleanYourDevice.View
 
         private void RateLimitingDialog_Loaded(object sender, RoutedEventArgs e)
         {
-            // Sizing runs before the handler is attached; each repeated Loaded attaches another
-            // handler.
+            // Sizing runs before the handler is attached; Unloaded detaches it.
             UpdateSize();
             _uiSettings.TextScaleFactorChanged += OnTextSizeChanged;
         }
