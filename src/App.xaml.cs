@@ -115,7 +115,7 @@ namespace GarneVel.CleanYourDevice
                 Log($"------new app exist------", LogUtil.Logger.Level.Debug);
                 // Records the launch parameter and a timestamp under the value "Again", so the
                 // running copy can react to a repeated launch.
-                RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean", new Constants.RegistryKeyVlaue("Again", $"{luanchModel}_{DateTime.Now.ToString("hh:mm:ss:fff")}", RegistryValueKind.String));
+                RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean, new Constants.RegistryKeyVlaue(Constants.RegistryKey_Again, $"{luanchModel}_{DateTime.Now.ToString("hh:mm:ss:fff")}", RegistryValueKind.String));
                 Closed();
                 return;
             }
@@ -140,7 +140,7 @@ namespace GarneVel.CleanYourDevice
             #region Create a single run mutex and show the main win
             // Created with initial ownership; later launches detect it through IsNewAppExists, and
             // a launch that lost the race to create it closes here.
-            newInstanceMutex = new Mutex(true, "GarneVel.CleanYourDevice", out bool createdNew);
+            newInstanceMutex = new Mutex(true, Constants.currentMutexName, out bool createdNew);
             if (!createdNew)
             {
                 Closed();
@@ -173,13 +173,13 @@ namespace GarneVel.CleanYourDevice
                     // The launch parameter doubles as the countdown length in seconds: 5000
                     // becomes 1800, and -1 or 0 becomes 120.
                     Constants.totaltimerSeconds = luanchModel;
-                    if (Constants.totaltimerSeconds >= 1800)
+                    if (Constants.totaltimerSeconds >= Constants.MAX_TIME)
                     {
-                        Constants.totaltimerSeconds = 1800;
+                        Constants.totaltimerSeconds = Constants.MAX_TIME;
                     }
-                    else if (Constants.totaltimerSeconds < 1)
+                    else if (Constants.totaltimerSeconds < Constants.MIN_TIME)
                     {
-                        Constants.totaltimerSeconds = 120;
+                        Constants.totaltimerSeconds = Constants.CLOSE_COUNTDOWN;
                     }
                     MainWindow mainWindow = new MainWindow();
                     mainWindow.Show();
@@ -366,7 +366,7 @@ namespace GarneVel.CleanYourDevice
             }
             else
             {
-                isExists = Mutex.TryOpenExisting("Clean Your Device", out mutex);
+                isExists = Mutex.TryOpenExisting(Constants.oldMutexName1, out mutex);
                 if (isExists)
                 {
                     Log($"The Old App(Clean Your Device) process already exists", LogUtil.Logger.Level.Debug);
@@ -377,7 +377,7 @@ namespace GarneVel.CleanYourDevice
         private bool IsNewAppExists()
         {
             Mutex mutex;
-            bool isExists = Mutex.TryOpenExisting("GarneVel.CleanYourDevice", out mutex);
+            bool isExists = Mutex.TryOpenExisting(Constants.currentMutexName, out mutex);
             if (isExists)
             {
                 Log($"The new App process already exists", LogUtil.Logger.Level.Debug);

@@ -167,15 +167,15 @@ namespace GarneVel.CleanYourDevice.Utilities
 
         private static void RecordStartTime()
         {
-            RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean",
-                new Constants.RegistryKeyVlaue("StartTime", DateTime.Now, RegistryValueKind.String),
-                new Constants.RegistryKeyVlaue("TotalTime", Constants.totaltimerSeconds, RegistryValueKind.DWord));
+            RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean,
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_StartTime, DateTime.Now, RegistryValueKind.String),
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_TotalTime, Constants.totaltimerSeconds, RegistryValueKind.DWord));
         }
         private static void RecordStopTime()
         {
-            RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean",
-                new Constants.RegistryKeyVlaue("StopTime", DateTime.Now, RegistryValueKind.String),
-                new Constants.RegistryKeyVlaue("TotalTime", 0, RegistryValueKind.DWord));
+            RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean,
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_StopTime, DateTime.Now, RegistryValueKind.String),
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_TotalTime, 0, RegistryValueKind.DWord));
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
                     // otherwise the launch only uses up one count.
                     if (Constants.FnRightShiftCount == 0)
                     {
-                        AgainAfterClosed(120, false);
+                        AgainAfterClosed(Constants.CLOSE_COUNTDOWN, false);
                     }
                     else
                     {
@@ -140,7 +140,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
             {
                 App.Log($"Convert error:vlaue={e.Value}", Logger.Level.Verbose);
 
-                AgainAfterClosed(120, false);
+                AgainAfterClosed(Constants.CLOSE_COUNTDOWN, false);
             }
         }
 
@@ -419,7 +419,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         public RateLimingViewModel(MainViewModel ObjmainViewModel)
         {
             mainViewModel = ObjmainViewModel;
-            _remainingInterval = 30;
+            _remainingInterval = Constants.RateInterval;
         }
 
         public int RemainingInterval
@@ -521,7 +521,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         }
         public bool MoreThan30S()
         {
-            return (int)GetRemainingInterval().TotalSeconds > 30;
+            return (int)GetRemainingInterval().TotalSeconds > Constants.RateInterval;
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         /// </summary>
         public TimeSpan GetRemainingInterval()
         {
-            object[] objects = RegistryTools.ReadData("SOFTWARE\\Evritra\\QuickClean", new string[] { "NotTempData1" });
+            object[] objects = RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, new string[] { Constants.RegistryKey_UsageTime });
             string strTime = RSADataToString(objects[0]);
             if (DPAPIHelper.ERROR.Equals(strTime) || string.Empty.Equals(strTime))
             {
@@ -557,7 +557,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
 
         public int GetCount()
         {
-            object[] objects2 = RegistryTools.ReadData("SOFTWARE\\Evritra\\QuickClean", new string[] { "NotTempData2" });
+            object[] objects2 = RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, new string[] { Constants.RegistryKey_UsageCount });
             string count = RSADataToString(objects2[0]);
             // A missing or unreadable count is treated as zero. A decrypted non-numeric count
             // makes Convert.ToInt32 throw to the caller.
@@ -584,26 +584,26 @@ namespace GarneVel.CleanYourDevice.ViewModel
             if (!reset)
             {
                 int count = GetCount();
-                RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean", new Constants.RegistryKeyVlaue("NotTempData1", Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary),
-                    new Constants.RegistryKeyVlaue("NotTempData2", Encrypt((++count).ToString()), RegistryValueKind.Binary));
+                RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean, new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageTime, Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary),
+                    new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageCount, Encrypt((++count).ToString()), RegistryValueKind.Binary));
             }
             else
             {
-                RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean", new Constants.RegistryKeyVlaue("NotTempData1", Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary),
-                    new Constants.RegistryKeyVlaue("NotTempData2", Encrypt((1).ToString()), RegistryValueKind.Binary));
+                RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean, new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageTime, Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary),
+                    new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageCount, Encrypt((1).ToString()), RegistryValueKind.Binary));
             }
         }
         public void RecordUsageTime()
         {
-            RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean", 
-                new Constants.RegistryKeyVlaue("NotTempData1", Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary));
+            RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean, 
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageTime, Encrypt(DateTime.Now.ToString(DateFormat)), RegistryValueKind.Binary));
         }
 
 
         public void RecordUsageCount(int count)
         {
-            RegistryTools.RecordData("SOFTWARE\\Evritra\\QuickClean", 
-                new Constants.RegistryKeyVlaue("NotTempData2", Encrypt(count.ToString()), RegistryValueKind.Binary));
+            RegistryTools.RecordData(Constants.RegistryKeyPath_QuickClean, 
+                new Constants.RegistryKeyVlaue(Constants.RegistryKey_UsageCount, Encrypt(count.ToString()), RegistryValueKind.Binary));
         }
 
         /// <summary>
