@@ -27,15 +27,15 @@ namespace GarneVel.CleanYourDevice.ViewModel
 
         private string _narrtaorDesc = "";
 
-        private RateLimingViewModel _rateLimitingMode;
+        private RateLimingViewModel _rateLimitingModel;
         private CleaningModeViewModel _cleaningModeViewModel;
         private bool _isTopMost = true;
         private Visibility _isPortraitMode = Visibility.Collapsed;
 
-        private readonly string stylePath1 = "Pack://application:,,,/View/Themes/BlackColorHighContrastStyles.xaml";
-        private readonly string stylePath2 = "Pack://application:,,,/View/Themes/BlackColorStyles.xaml";
-        private readonly string stylePath3 = "Pack://application:,,,/View/Themes/WhiteColorHighContrastStyles.xaml";
-        private readonly string stylePath4 = "Pack://application:,,,/View/Themes/WhiteColorStyles.xaml";
+        private readonly string blackHighContrastStylePath = "Pack://application:,,,/View/Themes/BlackColorHighContrastStyles.xaml";
+        private readonly string blackStylePath = "Pack://application:,,,/View/Themes/BlackColorStyles.xaml";
+        private readonly string whiteHighContrastStylePath = "Pack://application:,,,/View/Themes/WhiteColorHighContrastStyles.xaml";
+        private readonly string whiteStylePath = "Pack://application:,,,/View/Themes/WhiteColorStyles.xaml";
         /// <summary>
         /// Construction order matters: RateLimingModel must exist before GetVisible is called and
         /// before either CleaningModeViewModel is built, because both take this view model.
@@ -194,11 +194,11 @@ namespace GarneVel.CleanYourDevice.ViewModel
                     var highContrast = WindowsHelperAccessibilityKeys.GetHighContrastTheme();
                     if (WindowsHelperAccessibilityKeys.HighContrast.White == highContrast)
                     {
-                        SetResource(Constants.Black, Constants.Black, Constants.Black, stylePath3);
+                        SetResource(Constants.Black, Constants.Black, Constants.Black, whiteHighContrastStylePath);
                     }
                     else
                     {
-                        SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, stylePath1);
+                        SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, blackHighContrastStylePath);
                     }
                 }
                 else
@@ -206,20 +206,20 @@ namespace GarneVel.CleanYourDevice.ViewModel
                     switch (CleaningModeViewModel.VantageTheme)
                     {
                         case CleaningModeViewModel.Theme.Dark:
-                            SetResource(Constants.Red_Dark, Constants.Green_Dark, Constants.Yellow_Dark, stylePath2);
+                            SetResource(Constants.Red_Dark, Constants.Green_Dark, Constants.Yellow_Dark, blackStylePath);
                             break;
                         case CleaningModeViewModel.Theme.Light:
-                            SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, stylePath4);
+                            SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, whiteStylePath);
                             break;
                         default:
                             {
                                 if (CleaningModeViewModel.GetIsDarkTheme())
                                 {
-                                    SetResource(Constants.Red_Dark, Constants.Green_Dark, Constants.Yellow_Dark, stylePath2);
+                                    SetResource(Constants.Red_Dark, Constants.Green_Dark, Constants.Yellow_Dark, blackStylePath);
                                 }
                                 else
                                 {
-                                    SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, stylePath4);
+                                    SetResource(Constants.Red_Light, Constants.Green_Light, Constants.Yellow_Light, whiteStylePath);
                                 }
                                 break;
                             }
@@ -377,10 +377,10 @@ namespace GarneVel.CleanYourDevice.ViewModel
         /// </summary>
         public RateLimingViewModel RateLimingModel
         {
-            get { return _rateLimitingMode; }
+            get { return _rateLimitingModel; }
             set
             {
-                _rateLimitingMode = value;
+                _rateLimitingModel = value;
                 OnPropertyChanged("RateLimingModel");
             }
         }
@@ -414,7 +414,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         private string DateFormat = "yyyy MM dd HH mm ss";
         private readonly int MaxCount = 3;
 
-        private bool _closeButtonFocus;
+        private bool _okButtonFocus;
 
         public RateLimingViewModel(MainViewModel ObjmainViewModel)
         {
@@ -444,10 +444,10 @@ namespace GarneVel.CleanYourDevice.ViewModel
 
         public bool OkButtonFocus
         {
-            get { return _closeButtonFocus; }
+            get { return _okButtonFocus; }
             set
             {
-                _closeButtonFocus = value;
+                _okButtonFocus = value;
                 OnPropertyChanged("OkButtonFocus");
             }
         }
@@ -530,8 +530,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         /// </summary>
         public TimeSpan GetRemainingInterval()
         {
-            object[] objects = RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, new string[] { Constants.RegistryKey_UsageTime });
-            string strTime = RSADataToString(objects[0]);
+            string strTime = EncryptedDataToString(RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, Constants.RegistryKey_UsageTime)[0]);
             if (DPAPIHelper.ERROR.Equals(strTime) || string.Empty.Equals(strTime))
             {
                 return new TimeSpan(1, 0, 0, 0);
@@ -557,8 +556,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
 
         public int GetCount()
         {
-            object[] objects2 = RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, new string[] { Constants.RegistryKey_UsageCount });
-            string count = RSADataToString(objects2[0]);
+            string count = EncryptedDataToString(RegistryTools.ReadData(Constants.RegistryKeyPath_QuickClean, Constants.RegistryKey_UsageCount)[0]);
             // A missing or unreadable count is treated as zero. A decrypted non-numeric count
             // makes Convert.ToInt32 throw to the caller.
             if (DPAPIHelper.ERROR.Equals(count) || string.Empty.Equals(count))
@@ -610,7 +608,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         /// A null value or decryption failure gives an empty string, which callers treat as no
         /// record. A non-byte[] value also lands in the catch.
         /// </summary>
-        private string RSADataToString(object obj)
+        private string EncryptedDataToString(object obj)
         {
             try
             {
