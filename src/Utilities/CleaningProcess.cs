@@ -269,7 +269,7 @@ namespace GarneVel.CleanYourDevice.Utilities
         /// Toggling through Normal forces a maximized window to refill the screen when it is
         /// smaller than the primary display.
         /// </summary>
-        public static void IsMaximized()
+        public static void EnsureMaximized()
         {
             if (MainWindow.AppWindow.Height < SystemParameters.PrimaryScreenHeight || MainWindow.AppWindow.Width < SystemParameters.PrimaryScreenWidth)
             {

@@ -57,7 +57,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
             if (RateLimingViewModel.UseFnRightShift.Within30S != useFnRightShift)
             {
                 RateLimingModel.HideDialog();
-                IsResetCount(useFnRightShift);
+                RecordUsage(useFnRightShift);
                 CleaningModel = new CleaningModeViewModel(this, true);
             }
             else
@@ -263,7 +263,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
                 {
                     CleaningModel.ShowMianView();
                     RateLimingModel.HideDialog();
-                    IsResetCount(useFnRightShift);
+                    RecordUsage(useFnRightShift);
 
                     // The old view model is disposed before the new one is queued, so in between
                     // CleaningModel still points to a disposed instance.
@@ -280,7 +280,7 @@ namespace GarneVel.CleanYourDevice.ViewModel
         /// <summary>
         /// A gap of over an hour restarts the counter at 1; any other status adds one to it.
         /// </summary>
-        public void IsResetCount(RateLimingViewModel.UseFnRightShift status)
+        public void RecordUsage(RateLimingViewModel.UseFnRightShift status)
         {
             if (RateLimingViewModel.UseFnRightShift.MoreThanOneHour == status)
             {
