@@ -156,8 +156,7 @@ namespace GarneVel.CleanYourDevice
             int sessionFlags = 0;//0–Locked 1–Unlocked(Available)
             IntPtr ppBugffer = IntPtr.Zero;
             SessionId = WTSGetActiveConsoleSessionId();
-            var show = WTSQuerySessionInformationW(System.IntPtr.Zero, (uint)SessionId, WTS_INFO_CLASS.WTSSessionInfoEx, ref ppBugffer, ref retLenHgt);
-            if (show)
+            if (WTSQuerySessionInformationW(System.IntPtr.Zero, SessionId, WTS_INFO_CLASS.WTSSessionInfoEx, ref ppBugffer, ref retLenHgt))
             {
                 wtsinfoex = (WTSINFOEXW)Marshal.PtrToStructure(ppBugffer, typeof(WTSINFOEXW));
                 WTSFreeMemory(ppBugffer);

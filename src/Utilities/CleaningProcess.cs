@@ -237,19 +237,13 @@ namespace GarneVel.CleanYourDevice.Utilities
                 object DataContext = MainWindow.AppWindow.DataContext;
                 if (DataContext != null && MainWindow.AppWindow.Visibility != Visibility.Hidden)
                 {
-                    ViewModel.MainViewModel obj = DataContext as ViewModel.MainViewModel;
                     // A MainViewModel context gets ShowCloseDialog(false) and then
-                    // ShowCloseDialog(true); other contexts return.
-                    if (DataContext is ViewModel.MainViewModel x)
+                    // ShowCloseDialog(true); other contexts are left alone.
+                    if (DataContext is ViewModel.MainViewModel mainViewModel)
                     {
-                        x.CleaningModel.ShowCloseDialog(false);
+                        mainViewModel.CleaningModel.ShowCloseDialog(false);
+                        mainViewModel.CleaningModel.ShowCloseDialog(true);
                     }
-
-                    if (obj == null)
-                    {
-                        return;
-                    }
-                    obj.CleaningModel.ShowCloseDialog(true);
                 }
             }
             else
