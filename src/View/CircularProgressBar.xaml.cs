@@ -75,7 +75,7 @@ namespace GarneVel.CleanYourDevice.View
                     // end is shifted 0.001 to close the ring.
                     str = string.Format(CultureInfo.InvariantCulture, "M{0},{1} A{2},{2},0,1,1 {3},{4} Z", start.X, start.Y, radius, end.X - 0.001, end.Y);
                 }
-                return converter != null ? converter.ConvertFrom(str) : (object)Geometry.Empty;
+                return converter != null ? converter.ConvertFrom(str) : Geometry.Empty;
             }
             catch (Exception)
             {

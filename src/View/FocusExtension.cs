@@ -64,7 +64,7 @@ namespace GarneVel.CleanYourDevice.View
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is IConvertible convertible ? (object)(int)Math.Round(convertible.ToDouble(CultureInfo.InvariantCulture)) : 0;
+            return value is IConvertible convertible ? (int)Math.Round(convertible.ToDouble(CultureInfo.InvariantCulture)) : 0;
         }
     }
 }

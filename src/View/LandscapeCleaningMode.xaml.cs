@@ -122,19 +122,19 @@ namespace GarneVel.CleanYourDevice.View
             double pixels = (screenWidth * 0.3) * (screenHeight - 200.0) / 300.0;
             double x = Math.Sqrt(pixels);
 
-            TextBlock textbackup = Constants.FindChild<TextBlock>(LeftUpGrid, "leftUpTips");
+            TextBlock textBlockTips = Constants.FindChild<TextBlock>(LeftUpGrid, "leftUpTips");
             TextBlock textBlockTitle = Constants.FindChild<TextBlock>(LeftUpGrid, "leftUpTitle");
 
-            if (x < 30 && textbackup != null && textBlockTitle != null)
+            if (x < 30 && textBlockTips != null && textBlockTitle != null)
             {
 
                 // Casting to int and halving then doubling rounds down to an even number, for
                 // example 25.7 becomes 24, giving a tips size of 20.
-                textbackup.FontSize = ((((int)x) / 2) * 2 - 4);
+                textBlockTips.FontSize = ((((int)x) / 2) * 2 - 4);
                 // Each value is then held at a floor: tips 18 and 24, title 32 and 48.
-                textbackup.FontSize = textbackup.FontSize >= 18 ? textbackup.FontSize : 18;
-                textbackup.LineHeight = (((int)x) / 2) * 2;
-                textbackup.LineHeight = textbackup.LineHeight >= 24 ? textbackup.LineHeight : 24;
+                textBlockTips.FontSize = textBlockTips.FontSize >= 18 ? textBlockTips.FontSize : 18;
+                textBlockTips.LineHeight = (((int)x) / 2) * 2;
+                textBlockTips.LineHeight = textBlockTips.LineHeight >= 24 ? textBlockTips.LineHeight : 24;
 
                 textBlockTitle.FontSize = ((((int)x) / 2) * 2 + 10);
                 textBlockTitle.FontSize = textBlockTitle.FontSize >= 32 ? textBlockTitle.FontSize : 32;
